@@ -4,11 +4,12 @@ using System.Text.Json;
 
 namespace DeviceDaemon.Modules
 {
-    public class BidentifierMwir : IDevice
+    public partial class BidentifierMwir : IDevice
     {
-        public string Type => "BidentifierMwir";
-
-        public Dictionary<string, CommandDefinition> SupportedCommands { get; } = new()
+        /// <summary>
+        /// Commands of the camera's native SDK; SupportedCommands starts from these.
+        /// </summary>
+        private Dictionary<string, CommandDefinition> NativeCommands { get; } = new()
         {
             {
                 "GET_SENSOR_ID", new CommandDefinition(
@@ -32,14 +33,12 @@ namespace DeviceDaemon.Modules
                 "ONE_POINT_NUC_DEFOCUS", new CommandDefinition(
                     parameters => {
                         var level = (int)parameters[0];
-                        // Casting to List<object> fails for the List<int> built by "list<int>", so
-                        // this cast throws InvalidCastException for parameters from that type.
                         var defocusList = ((List<object>)parameters[1]).Cast<int>().ToList();
                         NativeMethods.One_point_NUC_defocus(level, defocusList);
                         return new Dictionary<string, object>();
                     },
                     typeof(int),
-                    typeof(List<int>))
+                    typeof(List<object>))
             },
             {
                 "SET_NUC", new CommandDefinition(
@@ -98,25 +97,5 @@ namespace DeviceDaemon.Modules
                     typeof(string))
             }
         };
-
-        // Individual implementation methods
-        public Dictionary<string, object> GetSensorId(List<object> param) { return SupportedCommands["GET_SENSOR_ID"].Handler(param); }
-        /// <summary>
-        /// These wrappers call the handler directly and skip ValidateParameters, so a short list
-        /// gives ArgumentOutOfRangeException.
-        /// </summary>
-        public Dictionary<string, object> OnePointNUC(List<object> param) { return SupportedCommands["ONE_POINT_NUC"].Handler(param); }
-        public Dictionary<string, object> OnePointNUCDefocus(List<object> param) { return SupportedCommands["ONE_POINT_NUC_DEFOCUS"].Handler(param); }
-        public Dictionary<string, object> SetNUC(List<object> param) { return SupportedCommands["SET_NUC"].Handler(param); }
-        public Dictionary<string, object> SaveNUC(List<object> param) { return SupportedCommands["SAVE_NUC"].Handler(param); }
-        public Dictionary<string, object> RestoreNUC(List<object> param) { return SupportedCommands["RESTORE_NUC"].Handler(param); }
-        public Dictionary<string, object> TwoPointNUCLow(List<object> param) { return SupportedCommands["TWO_POINT_NUC_LOW"].Handler(param); }
-        public Dictionary<string, object> TwoPointNUCHigh(List<object> param) { return SupportedCommands["TWO_POINT_NUC_HIGH"].Handler(param); }
-        public Dictionary<string, object> TwoPointNUCCalc(List<object> param) { return SupportedCommands["TWO_POINT_NUC_CALC"].Handler(param); }
-        public Dictionary<string, object> DownloadNUCRaw(List<object> param) { return SupportedCommands["DOWNLOAD_NUC_RAW"].Handler(param); }
-
-        public void Dispose()
-        {
-        }
     }
 }

@@ -4,21 +4,8 @@ using System.Text.Json;
 
 namespace DeviceDaemon.Modules
 {
-    public class BlackBody : IDevice
+    public partial class BlackBody : IDevice
     {
-        public string Type => "BlackBody";
-
-        /// <summary>
-        /// Empty table: every command is rejected with NotSupportedException.
-        /// </summary>
-        public Dictionary<string, CommandDefinition> SupportedCommands { get; } = new()
-        {
-        };
-
-        public void Dispose()
-        {
-        }
-
         /// <summary>
         /// Lookup is case-sensitive, so lower-case names are not found.
         /// </summary>

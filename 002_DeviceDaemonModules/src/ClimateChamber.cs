@@ -4,23 +4,11 @@ using System.Text.Json;
 
 namespace DeviceDaemon.Modules
 {
-    internal class ClimateChamber : IDevice
+    internal partial class ClimateChamber : IDevice
     {
-        public string Type => "ClimateChamber";
-
         /// <summary>
-        /// No commands registered, so ExecuteCommand always throws NotSupportedException.
-        /// </summary>
-        public Dictionary<string, CommandDefinition> SupportedCommands { get; } = new()
-        {
-        };
-
-        public void Dispose()
-        {
-        }
-
-        /// <summary>
-        /// Same pattern as the other devices: unknown name, then count check, then handler.
+        /// Same pattern as the other devices: unknown name, then parameter check, then handler.
+        /// No commands are registered, so this always throws NotSupportedException.
         /// </summary>
         public Dictionary<string, object> ExecuteCommand(string command, List<object> parameters)
         {

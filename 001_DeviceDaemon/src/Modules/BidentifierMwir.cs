@@ -11,7 +11,7 @@ namespace DeviceDaemon.Modules
     /// Camera driven entirely through short-lived SSH and SCP sessions. No connection is held
     /// between commands.
     /// </summary>
-    public class BidentifierMwir : IDevice
+    public partial class BidentifierMwir : IDevice
     {
         readonly string ip;
         readonly string username;
@@ -39,7 +39,7 @@ namespace DeviceDaemon.Modules
         /// A new dictionary is built on every access. Each entry's type list is checked against the
         /// parsed parameters before its handler runs.
         /// </summary>
-        public Dictionary<string, CommandDefinition> SupportedCommands => new Dictionary<string, CommandDefinition>
+        public Dictionary<string, CommandDefinition> SupportedCommands => new Dictionary<string, CommandDefinition>(NativeCommands)
         {
             { "get_sensor_id", new CommandDefinition(GetSensorId, new List<Type> { }) },
             { "one_point_nuc", new CommandDefinition(OnePointNUC, new List<Type> { }) },

@@ -7,7 +7,7 @@ namespace DeviceDaemon.Modules
     /// <summary>
     /// Registers with no commands, so every command sent to it is unknown.
     /// </summary>
-    public class BlackBody : IDevice
+    public partial class BlackBody : IDevice
     {
         private readonly Blackbody device;
 

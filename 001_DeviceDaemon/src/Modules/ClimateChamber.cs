@@ -6,7 +6,7 @@ namespace DeviceDaemon.Modules
     /// <summary>
     /// Registers with no commands, so it only reports its type name.
     /// </summary>
-    class ClimateChamber : IDevice
+    partial class ClimateChamber : IDevice
     {
         public string Type => "ClimateChamber";
 

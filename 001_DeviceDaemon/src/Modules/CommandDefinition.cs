@@ -7,7 +7,7 @@ namespace DeviceDaemon.Modules
     /// Binds a handler to its ordered parameter types. The handlers cast their arguments without
     /// checking, so they depend on this validation having run first.
     /// </summary>
-    public class CommandDefinition
+    public partial class CommandDefinition
     {
         public Func<List<object>, Dictionary<string, object>> Handler { get; }
         public List<Type> ParameterTypes { get; }

@@ -9,7 +9,7 @@ using Inframet.RP2NUC.API;
 
 namespace DeviceDaemon.Modules
 {
- public class MotorRail : IDevice
+ public partial class MotorRail : IDevice
  {
    private readonly Logger logger;
    private readonly Inframet.RP2NUC.API.IDevice device;
@@ -34,7 +34,19 @@ namespace DeviceDaemon.Modules
      ["get_info"] = new CommandDefinition(
        GetInfo,
        new List<Type> {}
-     )   
+     ),
+     ["MOVE_ABSOLUTE"] = new CommandDefinition(
+       SetPosition,
+       new List<Type> {typeof(float)}
+     ),
+     ["READ_POSITION"] = new CommandDefinition(
+       GetPosition,
+       new List<Type> {}
+     ),
+     ["SET_HOME"] = new CommandDefinition(
+       ResetPosition,
+       new List<Type> {}
+     )
    };
 
    private readonly float positionThreshold = 5;

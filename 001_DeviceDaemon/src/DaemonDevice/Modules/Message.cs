@@ -95,8 +95,7 @@ namespace DaemonDevice.Modules
                 case "int":
                     return param.Value.GetInt32();
                 case "float":
-                    // A "float" tag yields a double, not a float.
-                    return param.Value.GetDouble();
+                    return param.Value.GetSingle();
                 case "bool":
                     return param.Value.GetBoolean();
                 case "dict":
@@ -152,7 +151,7 @@ namespace DaemonDevice.Modules
                         list.Add(dataParameter.Value.GetInt32());
                         break;
                     case "float":
-                        list.Add(dataParameter.Value.GetDouble());
+                        list.Add(dataParameter.Value.GetSingle());
                         break;
                     case "bool":
                         list.Add(dataParameter.Value.GetBoolean());
