@@ -44,7 +44,15 @@ if [ -f "$state/sshd.pid" ]; then
         while kill -0 "$pid" 2>/dev/null; do sleep 0.1; done
     fi
 fi
-if ! /usr/sbin/sshd -f "$state/sshd_config"; then
+# sshd writes its pid file only once it listens on the port.
+rm -f "$state/sshd.pid"
+/usr/sbin/sshd -f "$state/sshd_config" -E "$state/sshd.log"
+for _ in $(seq 50); do
+    [ -s "$state/sshd.pid" ] && kill -0 "$(cat "$state/sshd.pid")" 2>/dev/null && break
+    sleep 0.1
+done
+if [ ! -s "$state/sshd.pid" ]; then
+    tail -n 3 "$state/sshd.log" >&2
     echo "camera stand-in: sshd did not start; is 127.0.0.1:22 held by another program?" >&2
     exit 1
 fi
