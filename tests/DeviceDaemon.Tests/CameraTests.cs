@@ -48,6 +48,12 @@ namespace DeviceDaemon.Tests
             daemon.Ok(camera, "two_point_nuc_low");
             daemon.Ok(camera, "two_point_nuc_high");
             daemon.Ok(camera, "two_point_nuc_calc");
+            string low = Path.Combine(folder, "low"), high = Path.Combine(folder, "high"), nbc = Path.Combine(folder, "nbc");
+            daemon.Ok(camera, "download_nuc_raw", P("string", low), P("string", high));
+            Assert.StartsWith("low frame", File.ReadAllText(low));
+            Assert.StartsWith("high frame", File.ReadAllText(high));
+            daemon.Ok(camera, "download_nbc", P("string", nbc));
+            Assert.StartsWith("two-point NUC", File.ReadAllText(nbc));
             daemon.Ok(camera, "copy_nuc", P("int", 2), P("int", 6));
 
             string slot2 = Path.Combine(folder, "slot2"), slot6 = Path.Combine(folder, "slot6");
@@ -67,18 +73,9 @@ namespace DeviceDaemon.Tests
             daemon.Ok(camera, "download_nuc", P("string", back), P("int", 3));
             Assert.Equal(table, File.ReadAllBytes(back));
 
-            daemon.Ok(camera, "two_point_nuc_low");
-            daemon.Ok(camera, "two_point_nuc_high");
-            daemon.Ok(camera, "two_point_nuc_calc");
-            string low = Path.Combine(folder, "low"), high = Path.Combine(folder, "high");
-            daemon.Ok(camera, "download_nuc_raw", P("string", low), P("string", high));
-            Assert.StartsWith("low frame", File.ReadAllText(low));
-            Assert.StartsWith("high frame", File.ReadAllText(high));
-            string raw = Path.Combine(folder, "raw"), nbc = Path.Combine(folder, "nbc");
+            string raw = Path.Combine(folder, "raw");
             daemon.Ok(camera, "download_raw", P("string", raw));
             Assert.StartsWith("raw frame", File.ReadAllText(raw));
-            daemon.Ok(camera, "download_nbc", P("string", nbc));
-            Assert.StartsWith("two-point NUC", File.ReadAllText(nbc));
         }
 
         [Fact]
