@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Text;
 using System.Text.Json;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -25,8 +26,12 @@ namespace DeviceDaemon.Tests
             var input = new AnonymousPipeClientStream(PipeDirection.In, _toDaemon.ClientSafePipeHandle);
             var output = new AnonymousPipeClientStream(PipeDirection.Out, _fromDaemon.ClientSafePipeHandle);
             string logPath = Path.Combine(Path.GetTempPath(), $"daemon-{Guid.NewGuid()}.log");
-            _run = Task.Run(() => new Daemon(input, output, logPath).Run());
+            // Like the process's standard output, the reply pipe closes when the daemon stops.
+            _run = Task.Run(() => { new Daemon(input, output, logPath).Run(); output.Dispose(); });
         }
+
+        /// <summary>When set, frames go to the daemon this many bytes at a time, with a pause between.</summary>
+        public int PieceSize { get; set; }
 
         public static object P(string type, object value) => new { type, value };
 
@@ -37,8 +42,13 @@ namespace DeviceDaemon.Tests
             byte[] frame = new byte[4 + body.Length];
             new byte[] { (byte)(body.Length >> 24), (byte)(body.Length >> 16), (byte)(body.Length >> 8), (byte)body.Length }.CopyTo(frame, 0);
             body.CopyTo(frame, 4);
-            _toDaemon.Write(frame);
-            _toDaemon.Flush();
+            int piece = PieceSize > 0 ? PieceSize : frame.Length;
+            for (int at = 0; at < frame.Length; at += piece)
+            {
+                _toDaemon.Write(frame, at, Math.Min(piece, frame.Length - at));
+                _toDaemon.Flush();
+                Thread.Sleep(PieceSize > 0 ? 10 : 0);
+            }
 
             byte[] len = new byte[4];
             _fromDaemon.ReadExactly(len);

@@ -29,6 +29,10 @@ namespace DeviceDaemon.Tests
             Assert.Equal("RP2-SIM-0001", info.GetProperty("serial-number").GetString());
             Assert.Equal("milimeter", info.GetProperty("calibration-unit").GetString());
             Assert.Equal(1000, info.GetProperty("max-position").GetSingle());
+
+            // A frame that reaches the daemon in pieces, its length prefix split too.
+            daemon.PieceSize = 3;
+            Assert.Equal("RP2-SIM-0001", daemon.Ok(daemon.Open("MotorRail", new { }), "get_info").GetProperty("serial-number").GetString());
         }
 
         [Theory]

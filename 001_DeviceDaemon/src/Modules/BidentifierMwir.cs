@@ -1,6 +1,7 @@
 using Renci.SshNet;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -83,7 +84,7 @@ namespace DeviceDaemon.Modules
 
             var result = new Dictionary<string, object>
             {
-                { "carrier", (int) Convert.ToDouble(temp.Result)},
+                { "carrier", (int) Convert.ToDouble(temp.Result, CultureInfo.InvariantCulture)},
                 { "lens-driver",  Convert.ToInt32(lensStatus[2])},
                 { "sensor-ambient", Convert.ToInt32(ambientTemp[0])},
                 { "sensor-internal",  Convert.ToInt32(internalTemp[0]) / 100}
@@ -95,7 +96,7 @@ namespace DeviceDaemon.Modules
         {
             var digitalZoom = param[0];
             // The zoom value is formatted with two decimals, so 1.5 is sent as "1.50".
-            SendSoclientCmd($"soclient bdrvc vpb_set_zoom f::{digitalZoom:0.00}::i::0::i::0::i::-1::i::-1");
+            SendSoclientCmd(FormattableString.Invariant($"soclient bdrvc vpb_set_zoom f::{digitalZoom:0.00}::i::0::i::0::i::-1::i::-1"));
 
             return new Dictionary<string, object> { };
         }
@@ -117,7 +118,7 @@ namespace DeviceDaemon.Modules
                 { "histogram-high",  Convert.ToUInt32(soclientResponse[5])},
                 { "average",  Convert.ToInt32(soclientResponse[6])},
                 { "offset",  Convert.ToInt32(soclientResponse[7])},
-                { "digital-zoom", Convert.ToDouble(soclientResponse[8])},
+                { "digital-zoom", Convert.ToDouble(soclientResponse[8], CultureInfo.InvariantCulture)},
                 { "current-nuc", Convert.ToUInt32(soclientResponse[9])}};
             return result;
         }
@@ -140,6 +141,7 @@ namespace DeviceDaemon.Modules
         {
             var value = (int)param[0];
             SendSoclientCmd($"soclient bdrlens goto_zoom i::{value}");
+            WaitLensMotionDone();
             return new Dictionary<string, object> { };
         }
 
@@ -171,7 +173,6 @@ namespace DeviceDaemon.Modules
         {
             var value = (int)param[0];
             SendSoclientCmd($"soclient bdrvc vpb_set_param s::integration-time::i::{value}");
-            WaitLensMotionDone();
             return new Dictionary<string, object> { };
         }
         private Dictionary<string, object> SetFocusPosition(List<object> param)
@@ -212,7 +213,9 @@ namespace DeviceDaemon.Modules
         {
             int A = (int)param[0];
             int B = (int)param[1];
-            SendSsh($"bdrnuc upload {A} {B}");
+            string remotePath = "/tmp/file.nuc";
+            SendSsh($"bdrnuc download {remotePath} {A}");
+            SendSsh($"bdrnuc upload {remotePath} {B}");
             return new Dictionary<string, object> { };
         }
 
@@ -363,7 +366,7 @@ namespace DeviceDaemon.Modules
         /// </summary>
         Renci.SshNet.SshCommand SendSsh(string cmd)
         {
-            var client = new SshClient(ip, username, password);
+            using var client = new SshClient(ip, username, password);
             client.Connect();
             SshCommand result = client.RunCommand(cmd);
             client.Disconnect();
@@ -376,7 +379,7 @@ namespace DeviceDaemon.Modules
 
         void UploadFile(string localPath, string remotePath)
         {
-            var client = new ScpClient(ip, username, password);
+            using var client = new ScpClient(ip, username, password);
             client.Connect();
             // FileMode.Open requires the local file to exist already.
             using (var stream = new FileStream(localPath, FileMode.Open))
@@ -387,7 +390,7 @@ namespace DeviceDaemon.Modules
         }
         void DownloadFile(string localPath, string remotePath)
         {
-            var client = new ScpClient(ip, username, password);
+            using var client = new ScpClient(ip, username, password);
             client.Connect();
             // FileMode.Create truncates an existing local file before the download begins.
             using (var stream = new FileStream(localPath, FileMode.Create))

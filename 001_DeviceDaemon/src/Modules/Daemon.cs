@@ -69,9 +69,8 @@ namespace DeviceDaemon.Modules
         private Message ReadMessage()
         {
             byte[] lenBuf = new byte[4];
-            // A single Read may return fewer than four bytes; the returned count is not checked,
-            // so the length is taken from whatever the buffer holds.
-            _stdIn.Read(lenBuf, 0, 4);
+            // The prefix may arrive in pieces, so reading waits for all four bytes.
+            _stdIn.ReadExactly(lenBuf, 0, 4);
             foreach (var b in lenBuf)
             {
                  _logger.Log($"len byte: 0x{b:X}");
@@ -84,9 +83,8 @@ namespace DeviceDaemon.Modules
             _logger.Log($"Got new msg len: {msgLen}");
 
             byte[] buffer = new byte[msgLen];
-            // The returned count is not checked, so a short read leaves the tail of the buffer as
-            // zeros, which then go to the JSON parser.
-            _stdIn.Read(buffer, 0, msgLen);
+            // The body may arrive in pieces too, so reading waits until the buffer is full.
+            _stdIn.ReadExactly(buffer, 0, msgLen);
             _logger.Log($"Got new buffer with len: {buffer.Length}");
             _logger.Log(Encoding.UTF8.GetString(buffer));
 
