@@ -77,14 +77,14 @@ namespace DeviceDaemon.Modules
         /// </summary>
         private Dictionary<string, object> GetDeviceTemperatures(List<object> param)
         {
-            SshCommand temp = SendSsh("bdrtoolkit ts-temp");
+            SshCommand carrierTemp = SendSsh("bdrtoolkit ts-temp");
             var lensStatus = SendSoclientCmd("soclient bdrlens status");
             var ambientTemp = SendSoclientCmd("soclient bdrvc vpb_get_reg s::iddca-ambient-temp-c");
             var internalTemp = SendSoclientCmd("soclient bdrvc vpb_get_reg s::iddca-temp-k");
 
             var result = new Dictionary<string, object>
             {
-                { "carrier", (int) Convert.ToDouble(temp.Result, CultureInfo.InvariantCulture)},
+                { "carrier", (int) Convert.ToDouble(carrierTemp.Result, CultureInfo.InvariantCulture)},
                 { "lens-driver",  Convert.ToInt32(lensStatus[2])},
                 { "sensor-ambient", Convert.ToInt32(ambientTemp[0])},
                 { "sensor-internal",  Convert.ToInt32(internalTemp[0]) / 100}
@@ -211,11 +211,11 @@ namespace DeviceDaemon.Modules
 
         private Dictionary<string, object> CopyNUC(List<object> param)
         {
-            int A = (int)param[0];
-            int B = (int)param[1];
+            int sourceSlot = (int)param[0];
+            int targetSlot = (int)param[1];
             string remotePath = "/tmp/file.nuc";
-            SendSsh($"bdrnuc download {remotePath} {A}");
-            SendSsh($"bdrnuc upload {remotePath} {B}");
+            SendSsh($"bdrnuc download {remotePath} {sourceSlot}");
+            SendSsh($"bdrnuc upload {remotePath} {targetSlot}");
             return new Dictionary<string, object> { };
         }
 
@@ -364,7 +364,7 @@ namespace DeviceDaemon.Modules
         /// Any non-zero exit status becomes an exception that carries the command's stderr. The
         /// session is disconnected before the status is checked.
         /// </summary>
-        Renci.SshNet.SshCommand SendSsh(string cmd)
+        SshCommand SendSsh(string cmd)
         {
             using var client = new SshClient(ip, username, password);
             client.Connect();
